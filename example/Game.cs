@@ -103,13 +103,13 @@ public class Game
     }
 
     // Draws the window unseen so that the queued input is applied, then shows the result.
-    private void Input(Func<bool> unused, string error)
+    private void Input(Func<bool> stillQueued, string error)
     {
         TextWriter console = Console.Out;
         Console.SetOut(TextWriter.Null);
         try { Mod.DoSettingsWindowContents(new Rect(0f, 0f, 860f, 640f)); }
         finally { Console.SetOut(console); }
-        if (unused())
+        if (stillQueued())
             throw new ArgumentException(error);
         DrawSettings();
     }
