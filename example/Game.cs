@@ -107,7 +107,7 @@ public class Game
     {
         TextWriter console = Console.Out;
         Console.SetOut(TextWriter.Null);
-        try { Mod.DoSettingsWindowContents(new Rect(0f, 0f, 860f, 640f)); }
+        try { DrawSettings(); }
         finally { Console.SetOut(console); }
         if (stillQueued())
             throw new ArgumentException(error);

@@ -49,8 +49,9 @@ namespace Verse
                 return;
             var root = new XElement("SettingsBlock");
             Scribe_Values.Expose(settings, root, saving: true);
-            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile(settings.GetType())));
-            root.Save(SettingsFile(settings.GetType()));
+            string file = SettingsFile(settings.GetType());
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            root.Save(file);
         }
 
         private string SettingsFile(Type type) => Path.Combine(
