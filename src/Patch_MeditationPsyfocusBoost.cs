@@ -42,7 +42,7 @@ namespace PsyfocusRestoration
             }
 
             // 15% per hour gives 0.15 × 150 / 2500 = 0.009 per check before level scaling.
-            float restoreAmount = PsyfocusRestorationSettings.meditationRestoreRatePerHour / 100f * 150f / 2500f;
+            float restoreAmount = PsyfocusRestorationSettings.meditationRestoreRatePerHour / 100f * CheckInterval / 2500f;
 
             // VPE level scaling
             restoreAmount *= Patch_PsyfocusRestoration.VpeLevelMultiplier(pawn);

@@ -38,7 +38,7 @@ namespace PsyfocusRestoration
 
             // 10% per hour gives 0.1 × 150 / 2500 = 0.006 per check, which adds up to 0.1 over the
             // 2500-tick hour.
-            float restoreAmount = PsyfocusRestorationSettings.restoreRatePerHour / 100f * 150f / 2500f;
+            float restoreAmount = PsyfocusRestorationSettings.restoreRatePerHour / 100f * CheckInterval / 2500f;
 
             // VPE level scaling
             restoreAmount *= VpeLevelMultiplier(pawn);

@@ -39,7 +39,7 @@ namespace PsyfocusRestoration
 
             // Converts percent per hour into a fraction per 150-tick check, at 2500 ticks per
             // in-game hour: 5% gives 0.05 × 150 / 2500 = 0.003.
-            float ratePerTick = PsyfocusRestorationSettings.trickleRatePerHour / 100f * 150f / 2500f;
+            float ratePerTick = PsyfocusRestorationSettings.trickleRatePerHour / 100f * CheckInterval / 2500f;
             float maxRadius = PsyfocusRestorationSettings.trickleRadius;
             int conduitCount = 0;
 
