@@ -39,7 +39,7 @@ namespace PsyfocusRestoration
 
             // Converts percent per hour into a fraction per 150-tick check, at 2500 ticks per
             // in-game hour: 5% gives 0.05 × 150 / 2500 = 0.003.
-            float ratePerTick = PsyfocusRestorationSettings.trickleRatePerHour / 100f * CheckInterval / 2500f;
+            float ratePerCheck = PsyfocusRestorationSettings.trickleRatePerHour / 100f * CheckInterval / 2500f;
             float maxRadius = PsyfocusRestorationSettings.trickleRadius;
             int conduitCount = 0;
 
@@ -59,7 +59,7 @@ namespace PsyfocusRestoration
             if (conduitCount > 0)
             {
                 // Each conduit in range adds the full rate, so two conduits give 0.006.
-                float trickle = ratePerTick * conduitCount;
+                float trickle = ratePerCheck * conduitCount;
                 __instance.OffsetPsyfocusDirectly(trickle);
             }
         }
