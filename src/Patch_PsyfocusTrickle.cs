@@ -59,8 +59,7 @@ namespace PsyfocusRestoration
             if (conduitCount > 0)
             {
                 // Each conduit in range adds the full rate, so two conduits give 0.006.
-                float trickle = ratePerCheck * conduitCount;
-                __instance.OffsetPsyfocusDirectly(trickle);
+                __instance.OffsetPsyfocusDirectly(ratePerCheck * conduitCount);
             }
         }
     }
